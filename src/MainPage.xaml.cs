@@ -1,0 +1,11 @@
+namespace AgenciaVirtualApp;
+
+[Microsoft.Maui.Controls.Xaml.XamlFilePath("MainPage.xaml")]
+public partial class MainPage : Microsoft.Maui.Controls.ContentPage
+{
+    public MainPage()
+    {
+        // Loads the XAML, which also creates the page's view model as its binding context.
+        InitializeComponent();
+    }
+}

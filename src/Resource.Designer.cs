@@ -1,0 +1,6 @@
+namespace AgenciaVirtualApp
+{
+    public class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant
+    {
+    }
+}
