@@ -19,8 +19,8 @@ namespace AgenciaVirtualApp
             catch (Exception ex)
             {
                 throw new InvalidOperationException(
-                    $"Falha ao inicializar MainActivity no Android {global::Android.OS.Build.VERSION.Release} (SDK {(int)global::Android.OS.Build.VERSION.SdkInt}). " +
-                    $"Dispositivo: {global::Android.OS.Build.Manufacturer} {global::Android.OS.Build.Model}. " +
+                    $"Falha ao inicializar MainActivity no Android {(global::Android.OS.Build.VERSION.Release)} (SDK {((int)global::Android.OS.Build.VERSION.SdkInt)}). " +
+                    $"Dispositivo: {(global::Android.OS.Build.Manufacturer)} {(global::Android.OS.Build.Model)}. " +
                     $"Erro original: {ex.Message}", ex);
             }
         }

@@ -1,6 +1,5 @@
 namespace AgenciaVirtualApp;
 
-[Microsoft.Maui.Controls.Xaml.XamlFilePath("MainPage.xaml")]
 public partial class MainPage : Microsoft.Maui.Controls.ContentPage
 {
     public MainPage()
