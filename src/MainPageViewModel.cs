@@ -171,6 +171,11 @@ namespace AgenciaVirtualApp
             await RetryConnection();
         });
 
+        public Command<CustomControls.CookieNavigationEventArgs> NavigatedCommand => new Command<CustomControls.CookieNavigationEventArgs>(args =>
+        {
+            Utils.DebugLogger.Log($"Página carregada: {args?.Url}");
+        });
+
         private async Task RetryConnection()
         {
             Utils.DebugLogger.Log("Botão Retry pressionado");

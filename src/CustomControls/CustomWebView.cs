@@ -15,7 +15,7 @@ namespace AgenciaVirtualApp.CustomControls
             returnType: typeof(string),
             declaringType: typeof(CustomWebView));
 
-        public CookieCollection Cookies { get; protected set; }
+        public CookieCollection Cookies { get; protected set; } = new CookieCollection();
         
 
         public Command<CookieNavigationEventArgs> NavigateCommand {
