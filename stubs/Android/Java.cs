@@ -32,16 +32,12 @@ namespace Java.IO
 namespace Java.Interop
 {
     [AttributeUsage(AttributeTargets.Method)]
-    public sealed class ExportAttribute : Attribute
-    {
-        public ExportAttribute() { }
-        public ExportAttribute(string name) { }
-    }
+    public sealed class ExportAttribute : Attribute { }
 }
 
 namespace Android.Runtime
 {
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { DoNotTransfer = 0 }
 
     // A Java array handed over as one Java object.
     public sealed class JavaArray : Java.Lang.Object
