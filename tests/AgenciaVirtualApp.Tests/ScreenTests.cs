@@ -28,12 +28,16 @@ public class ScreenTests
         listener.Start();
         Task.Run(async () =>
         {
-            while (listener.IsListening)
+            try
             {
-                var context = await listener.GetContextAsync();
-                context.Response.StatusCode = (int)status;
-                context.Response.Close();
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    context.Response.StatusCode = (int)status;
+                    context.Response.Close();
+                }
             }
+            catch (Exception) { } // stopped: the task must not fault, or the diagnostic page would show it
         });
         return listener;
     }
