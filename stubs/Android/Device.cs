@@ -17,13 +17,13 @@ namespace Android.StandIn
 
         static Device() => ResetDevice();
 
-        public static string PackageName { get; set; } = "com.companyname.agenciavirtualapp";
+        public static string PackageName { get; } = "com.companyname.agenciavirtualapp";
         public static string Manufacturer { get; set; } = "";
         public static string Model { get; set; } = "";
         public static string Release { get; set; } = "";
         public static int SdkInt { get; set; }
         public static PermissionStatus PermissionAnswer { get; set; }
-        public static string? ClipboardText { get; set; }
+        internal static string? ClipboardText { get; set; }
 
         public static List<(Intent Intent, int RequestCode)> StartedIntents { get; } = new List<(Intent, int)>();
         public static List<string> Toasts { get; } = new List<string>();

@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Android.OS;
 using Android.Runtime;
-using Android.StandIn;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
@@ -71,8 +70,7 @@ namespace Microsoft.Maui
 
         public override void OnCreate()
         {
-            var dispatcher = new StandInDispatcher();
-            DispatcherProvider.SetCurrent(dispatcher);
+            DispatcherProvider.SetCurrent(new StandInDispatcher());
             Internal(typeof(MainThread), "SetCustomImplementation", (Func<bool>)(() => true), (Action<Action>)(action => action()));
             Internal(typeof(Connectivity), "SetCurrent", new StandInConnectivity());
             Internal(typeof(Clipboard), "SetDefault", new StandInClipboard());
@@ -125,7 +123,6 @@ namespace Microsoft.Maui
         {
             Device.Alerts.Add((arguments.Title, arguments.Message));
             Device.Log($"[Alert] {arguments.Title}: {arguments.Message}");
-            arguments.SetResult(false);
             return Task.FromResult(false);
         }
     }

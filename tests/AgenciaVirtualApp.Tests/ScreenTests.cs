@@ -51,32 +51,20 @@ public class ScreenTests
 
     private static bool OfflinePanelVisible(AppHost app) => app.Page.GetVisualTreeDescendants().OfType<VerticalStackLayout>().First().IsVisible;
 
-    [Fact]
-    public void RetryWithThePortalAnsweringShowsThePortal()
+    [Theory]
+    [InlineData(HttpStatusCode.OK, true, "Conectado com sucesso!")]
+    [InlineData(HttpStatusCode.InternalServerError, false, "Servidor retornou HTTP InternalServerError")]
+    public void RetryShowsThePortalOnlyWhenItAnswersSuccess(HttpStatusCode status, bool connected, string message)
     {
         var app = new AppHost();
-        using var portal = Portal(HttpStatusCode.OK, out var url);
+        using var portal = Portal(status, out var url);
 
         Retry(app, url);
 
-        Assert.True(app.ViewModel.HasConnection);
-        Assert.Equal("Conectado com sucesso!", app.ViewModel.LastError);
-        Assert.True(app.CustomWebView.IsVisible);
-        Assert.False(OfflinePanelVisible(app));
-    }
-
-    [Fact]
-    public void ServerErrorShowsTheOfflinePanel()
-    {
-        var app = new AppHost();
-        using var portal = Portal(HttpStatusCode.InternalServerError, out var url);
-
-        Retry(app, url);
-
-        Assert.False(app.ViewModel.HasConnection);
-        Assert.Equal("Servidor retornou HTTP InternalServerError", app.ViewModel.LastError);
-        Assert.False(app.CustomWebView.IsVisible);
-        Assert.True(OfflinePanelVisible(app));
+        Assert.Equal(connected, app.ViewModel.HasConnection);
+        Assert.Equal(message, app.ViewModel.LastError);
+        Assert.Equal(connected, app.CustomWebView.IsVisible);
+        Assert.Equal(!connected, OfflinePanelVisible(app));
     }
 
     [Theory]
