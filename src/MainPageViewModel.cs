@@ -59,14 +59,13 @@ namespace AgenciaVirtualApp
             }
         }
 
-        private void OnConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
+        private async void OnConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
             try
             {
                 Utils.DebugLogger.Log($"Conectividade mudou: {e.NetworkAccess}");
-                // Only HasConnection is recomputed here, so it can overwrite an earlier HTTP
-                // result while LastError still shows the old message.
                 CheckConnection();
+                await TestRealConnectivityAsync();
             }
             catch (Exception ex)
             {

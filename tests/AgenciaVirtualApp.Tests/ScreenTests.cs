@@ -86,14 +86,17 @@ public class ScreenTests
     }
 
     [Fact]
-    public void NetworkChangeUpdatesTheConnection()
+    public void NetworkChangeRetestsThePortal()
     {
         var app = new AppHost();
+        using var portal = Portal(HttpStatusCode.InternalServerError, out var url);
+        Retry(app, url);
 
-        Device.NetworkAccess = NetworkAccess.None;
-        Assert.False(app.ViewModel.HasConnection);
         Device.NetworkAccess = NetworkAccess.Local;
-        Assert.True(app.ViewModel.HasConnection);
+        AppHost.WaitFor(() => app.ViewModel.LastError != "Testando conexão...", 20);
+
+        Assert.False(app.ViewModel.HasConnection);
+        Assert.Equal("Servidor retornou HTTP InternalServerError", app.ViewModel.LastError);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
