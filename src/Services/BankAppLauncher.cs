@@ -107,7 +107,7 @@ public class BankAppLauncher
             return "com.santandermovelempresarial.app";
 
         // Banco do Brasil
-        if (urlLower.Contains("bb") || urlLower.Contains("bancodobrasil"))
+        if (urlLower.Contains("bb://") || urlLower.Contains("bancodobrasil"))
             return "br.com.bb.android";
 
         // Caixa
@@ -133,7 +133,7 @@ public class BankAppLauncher
         if (urlLower.Contains("itaupersonnalite")) return "Itaú Personnalité";
         if (urlLower.Contains("santanderpf")) return "Santander";
         if (urlLower.Contains("santanderpj")) return "Santander Empresas";
-        if (urlLower.Contains("bb") || urlLower.Contains("bancodobrasil")) return "Banco do Brasil";
+        if (urlLower.Contains("bb://") || urlLower.Contains("bancodobrasil")) return "Banco do Brasil";
         if (urlLower.Contains("caixa")) return "Caixa";
         if (urlLower.Contains("bradescopf")) return "Bradesco";
         if (urlLower.Contains("bradescopj")) return "Bradesco Net Empresa";

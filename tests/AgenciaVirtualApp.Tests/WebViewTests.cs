@@ -84,12 +84,14 @@ public class WebViewTests
         Assert.True(LastStarted().Flags.HasFlag(ActivityFlags.NewTask));
     }
 
-    [Fact]
-    public void UnknownBankShowsTheNotInstalledAlert()
+    [Theory]
+    [InlineData("nubank://pagar")]
+    [InlineData("banrisul://pagar?codigo=abba")]
+    public void UnknownBankShowsTheNotInstalledAlert(string bankAppUrl)
     {
         var app = new AppHost();
 
-        app.WebView.FollowLink("https://portal.example/appbancos?nubank://pagar");
+        app.WebView.FollowLink("https://portal.example/appbancos?" + bankAppUrl);
 
         AppHost.WaitFor(() => Device.Alerts.Count > 0);
         Assert.Equal(("App não encontrado", "Favor verificar se o app do Banco está instalado"), Device.Alerts.Single());
