@@ -182,7 +182,7 @@ namespace AgenciaVirtualApp.Handlers
                 Java.IO.File imageFile = new Java.IO.File(imageStorageDir + Java.IO.File.Separator + "IMG_" + DateTime.Now.Ticks + ".jpg");
 
                 // Get content URI using FileProvider for Android 7.0+ (requires setup in AndroidManifest.xml)
-                if ((int)Build.VERSION.SdkInt >= 24) // Build.VERSION_CODES.N
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                 {
                     string authority = Platform.CurrentActivity.PackageName + ".fileprovider"; // Standard FileProvider authority format
                     CapturedImageURI = FileProvider.GetUriForFile(Platform.CurrentActivity, authority, imageFile);
@@ -430,7 +430,7 @@ namespace AgenciaVirtualApp.Handlers
                 // For DownloadManager, the system handles storage permissions at API >= 29 if saving to public dirs.
                 // Check and request permission only if needed for older versions.
 
-                if ((int)Build.VERSION.SdkInt <= 28) // Build.VERSION_CODES.P
+                if (Build.VERSION.SdkInt <= BuildVersionCodes.P)
                 {
                     var permissionStatus = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
                     if (permissionStatus != PermissionStatus.Granted)

@@ -21,7 +21,7 @@ namespace Android.OS
 
     public sealed class Bundle : Java.Lang.Object { }
 
-    public enum BuildVersionCodes { }
+    public enum BuildVersionCodes { N = 24, P = 28 }
 
     public static class Build
     {
