@@ -425,7 +425,7 @@ namespace AgenciaVirtualApp.Handlers
                     return;
                 }
 
-                // 1. --- Permission Handling ---
+                // --- Permission Handling ---
                 // Note: WRITE_EXTERNAL_STORAGE needed only for API < 29. Granted automatically at install/runtime for app-specific dirs.
                 // For DownloadManager, the system handles storage permissions at API >= 29 if saving to public dirs.
                 // Check and request permission only if needed for older versions.
@@ -507,9 +507,8 @@ namespace AgenciaVirtualApp.Handlers
                     var downloadManager = Android.App.Application.Context.GetSystemService(Context.DownloadService) as Android.App.DownloadManager;
 
                     // Iniciar o download
-                    long downloadId = downloadManager?.Enqueue(request) ?? -1;
-                    var toast = Toast.MakeText(Android.App.Application.Context, "Fazendo download...", ToastLength.Long);
-                    toast?.Show();
+                    downloadManager?.Enqueue(request);
+                    Toast.MakeText(Android.App.Application.Context, "Fazendo download...", ToastLength.Long)?.Show();
                 }
                 catch (Exception ex)
                 {
